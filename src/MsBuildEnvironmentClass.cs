@@ -550,11 +550,11 @@ namespace MsBuildEnvironment
             try
             {
                 // Only folders whose names contain an underscore are hybrid candidates. Each
-                // folder name is found by removing the osmodel prefix from the full path.
+                // folder name is the last part of its full path.
                 string[] hybridmodels = Directory.GetDirectories(SdvInstallPath + "\\osmodel\\", "*_*");
                 foreach (var hybridmodel in hybridmodels)
                 {
-                    string supported_drivertype = hybridmodel.Replace(SdvInstallPath + "\\osmodel\\", string.Empty);
+                    string supported_drivertype = Path.GetFileName(hybridmodel);
                     if (DoHybridCheckPerFolder(drivertype, supported_drivertype, ref sdvExitCode, ref sdvExitDescription))
                     {
                         // This assignment changes only the local parameter; the caller's
