@@ -45,11 +45,11 @@ namespace MsBuildEnvironment
         {
             get
             {
-                return platfrom;
+                return platform;
             }
             set
             {
-                platfrom = value;
+                platform = value;
             }
         }
 
@@ -84,7 +84,7 @@ namespace MsBuildEnvironment
             }
             if (status)
             {
-                status = GetBuildPlatfrom(status, ref sdvExitCode, ref sdvExitDescription);                
+                status = GetBuildPlatform(status, ref sdvExitCode, ref sdvExitDescription);                
             }
             if (status)
             {
@@ -174,7 +174,7 @@ namespace MsBuildEnvironment
             return status;
         }
 
-        private bool GetBuildPlatfrom(bool status, ref int sdvExitCode, ref string sdvExitDescription)
+        private bool GetBuildPlatform(bool status, ref int sdvExitCode, ref string sdvExitDescription)
         {
             BuildArch = ReadEnvironmentVriables("PLATFORM_SDV");
             if (!string.IsNullOrEmpty(BuildArch))
@@ -247,7 +247,7 @@ namespace MsBuildEnvironment
 
             if (!String.IsNullOrEmpty(ProjectFile))
             {
-                SetProjectConifguration(ProjectFile);
+                SetProjectConfiguration(ProjectFile);
                 info = CheckPlatformConfiguration(info, ref sdvExitCode, ref sdvExitDescription); //PLATFORM_CONFIG checks
                 if (info)
                 {
@@ -410,7 +410,7 @@ namespace MsBuildEnvironment
         public static string GetDriverType(string projectname, string SdvInstallPath, string platform, string config)
         {
             string liblist = string.Empty;
-            string[] librayArray, WdmLibraries;
+            string[] libraryArray, WdmLibraries;
             Hashtable ExportLibrary2Plugin;
             string PlatformToolSet = string.Empty, drivertype_property = string.Empty;
             string outdir = string.Empty; // output directory specified by the project file. If the msbuild flag /p:OUTDIR is used by a customer it overrides the one in the msbuild file
@@ -422,12 +422,12 @@ namespace MsBuildEnvironment
             // becomes "wdf_ndis". A result that is already "wdf" is returned as is.
             if (PlatformToolSet.Equals(kernelModeToolsetStringValue, StringComparison.OrdinalIgnoreCase) && drivertype_property == "KMDF")
             {
-                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out librayArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
+                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out libraryArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
                 // driveroutputpath is static and shared, so it holds the OutputFile of whichever
                 // GetDriverType call ran last; SetFinalMsBuildProperties copies that value.
                 driveroutputpath = outdir;
 
-                string driverType = GetDriverType(WdmLibraries, ExportLibrary2Plugin, librayArray);
+                string driverType = GetDriverType(WdmLibraries, ExportLibrary2Plugin, libraryArray);
                 if (driverType.Equals("WDM"))
                 {
                     return "WDF";
@@ -452,27 +452,27 @@ namespace MsBuildEnvironment
             }
             else if (PlatformToolSet.Equals(kernelModeToolsetStringValue, StringComparison.OrdinalIgnoreCase) && drivertype_property == "WDM")
             {
-                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out librayArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
+                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out libraryArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
                 driveroutputpath = outdir;
-                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, librayArray);
+                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, libraryArray);
             }
             else if (PlatformToolSet.Equals(kernelModeToolsetStringValue, StringComparison.OrdinalIgnoreCase) &&  drivertype_property == "ExportDriver")
             {
-                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out librayArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
+                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out libraryArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
                 driveroutputpath = outdir;
-                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, librayArray);
+                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, libraryArray);
             }
             else if (PlatformToolSet.Equals(kernelModeToolsetStringValue, StringComparison.OrdinalIgnoreCase) && drivertype_property.Equals("MINIPORT"))
             {
-                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out librayArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
+                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out libraryArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
                 driveroutputpath = outdir;
-                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, librayArray);
+                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, libraryArray);
             }
             else if (PlatformToolSet.Equals(kernelModeToolsetStringValue, StringComparison.OrdinalIgnoreCase)) // Default value if driver type cannot be evaluated
             {
-                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out librayArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
+                liblist = LoadDriverModelData(projectname, SdvInstallPath, liblist, out libraryArray, out WdmLibraries, out ExportLibrary2Plugin, out outdir, platform, config);
                 driveroutputpath = outdir;
-                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, librayArray);
+                return GetDriverType(WdmLibraries, ExportLibrary2Plugin, libraryArray);
             }
             // A project that is not on a kernel-mode toolset and not on the user-mode toolset gets
             // an empty driver type, which GetProperties reports as CategorizeModel.
@@ -704,7 +704,7 @@ namespace MsBuildEnvironment
             }
         }
 
-        private void SetProjectConifguration(string projectfile)
+        private void SetProjectConfiguration(string projectfile)
         {
             try
             {
@@ -722,12 +722,12 @@ namespace MsBuildEnvironment
             }
         }
 
-        private static string LoadDriverModelData(string projectname, string SdvInstallPath, string liblist, out string[] librayArray, out string[] WdmLibraries, out Hashtable ExportLibrary2Plugin, out string outputpath, string platform, string config)
+        private static string LoadDriverModelData(string projectname, string SdvInstallPath, string liblist, out string[] libraryArray, out string[] WdmLibraries, out Hashtable ExportLibrary2Plugin, out string outputpath, string platform, string config)
         {
             char[] EntrySplitter = new char[] { ';' };
             liblist = GetItemMetaData(projectname, "AdditionalDependencies", platform, config);
             outputpath = GetItemMetaData(projectname, "OutputFile", platform, config);
-            librayArray = liblist.Split(EntrySplitter, StringSplitOptions.RemoveEmptyEntries);
+            libraryArray = liblist.Split(EntrySplitter, StringSplitOptions.RemoveEmptyEntries);
             // The mapping tables come from the SDV install. ExportToModel.txt holds
             // "library=model" lines loaded into a table keyed by library.
             WdmLibraries = FileUtility.OpenFile(SdvInstallPath + "\\data\\DriverMapping\\WdmLibraries.txt", System.Environment.CurrentDirectory);
@@ -1091,7 +1091,7 @@ namespace MsBuildEnvironment
         /// <summary>
         /// Hold the Platform value of the build environment is build using 
         /// </summary>
-        private string platfrom;
+        private string platform;
 
         /// <summary>
         /// Hold the Configuration value of the build environment is build using 
