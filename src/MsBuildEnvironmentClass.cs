@@ -481,22 +481,22 @@ namespace MsBuildEnvironment
 
         private static void LoadProjectInformation(ref string PlatformToolSet, ref string drivertype_property, string projectname, string platform, string config)
         {
-            Project Project = new Microsoft.Build.Evaluation.Project(projectname, null, toolsVersion);
+            Project project = new Microsoft.Build.Evaluation.Project(projectname, null, toolsVersion);
             // A Link item is added so that Link item-definition metadata, such as
             // AdditionalDependencies and OutputFile, shows up on at least one item; with no Link
             // item, metadata lookups find nothing.
-            Project.AddItem("Link", "Dummy.obj");
-            Project.SetProperty("Platform", platform);
-            Project.SetProperty("Configuration", config);
+            project.AddItem("Link", "Dummy.obj");
+            project.SetProperty("Platform", platform);
+            project.SetProperty("Configuration", config);
             // Platform and Configuration are set before reevaluation so that conditioned property
             // groups resolve for the chosen <Configuration|Platform>.
-            Project.ReevaluateIfNecessary();
-            drivertype_property = Project.GetPropertyValue("DriverType").ToUpper(CultureInfo.InvariantCulture).Trim();
-            PlatformToolSet = Project.GetPropertyValue("IsKernelModeToolset");            
+            project.ReevaluateIfNecessary();
+            drivertype_property = project.GetPropertyValue("DriverType").ToUpper(CultureInfo.InvariantCulture).Trim();
+            PlatformToolSet = project.GetPropertyValue("IsKernelModeToolset");            
             // The project is unloaded from the global collection because every helper loads the
             // same file again with the same global properties and tools version, which the global
             // collection does not allow while the earlier load is still held.
-            ProjectCollection.GlobalProjectCollection.UnloadProject(Project);
+            ProjectCollection.GlobalProjectCollection.UnloadProject(project);
 
         }
 
@@ -598,19 +598,19 @@ namespace MsBuildEnvironment
                 // Both names are split on '_' and sorted, so the match ignores part order;
                 // "wdf_ndis" matches a folder named "ndis_wdf". The parts are then compared
                 // pairwise, ignoring case.
-                string[] original = supported_drivertype.Split('_');
-                Array.Sort(original, StringComparer.InvariantCulture);
-                string[] reversed = drivertype.Split('_');
-                Array.Sort(reversed, StringComparer.InvariantCulture);
+                string[] supportedParts = supported_drivertype.Split('_');
+                Array.Sort(supportedParts, StringComparer.InvariantCulture);
+                string[] driverTypeParts = drivertype.Split('_');
+                Array.Sort(driverTypeParts, StringComparer.InvariantCulture);
 
                 // Different part counts can never match, for example "wdf_ndis" against
                 // "wdf_ndis_storport".
-                if (!(original.Length == reversed.Length))
+                if (!(supportedParts.Length == driverTypeParts.Length))
                     return false;
 
-                for (int i = 0; i < reversed.Length; i++)
+                for (int i = 0; i < driverTypeParts.Length; i++)
                 {
-                    if (!reversed[i].Equals(original[i], System.StringComparison.OrdinalIgnoreCase))
+                    if (!driverTypeParts[i].Equals(supportedParts[i], System.StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }
@@ -711,10 +711,10 @@ namespace MsBuildEnvironment
                 // Platform and Configuration come straight from PLATFORM_SDV and
                 // CONFIGURATION_SDV; ProjectConfiguration takes the form "<Release|x64>".
                 string PlatformShortName = System.Environment.GetEnvironmentVariable("PLATFORM_SDV");
-                string isDebug = System.Environment.GetEnvironmentVariable("CONFIGURATION_SDV");
+                string ConfigurationName = System.Environment.GetEnvironmentVariable("CONFIGURATION_SDV");
                 Platform = PlatformShortName;
-                Configuration = isDebug;
-                ProjectConfiguration = "<" + isDebug + "|" + PlatformShortName + ">";
+                Configuration = ConfigurationName;
+                ProjectConfiguration = "<" + ConfigurationName + "|" + PlatformShortName + ">";
             }
             catch (System.Exception)
             {
@@ -818,7 +818,7 @@ namespace MsBuildEnvironment
             string drivertype = string.Empty;
             int noOfWDMlibs = 0;
             string libtype = string.Empty;
-            ArrayList WDMLibslist = new ArrayList();
+            ArrayList nonWDMLibsList = new ArrayList();
 
             string library = string.Empty;
 
@@ -844,9 +844,9 @@ namespace MsBuildEnvironment
                         {
                             // Libraries that are not WDM are collected once each, in link order,
                             // for the export-library lookup below.
-                            if (!WDMLibslist.Contains(library))
+                            if (!nonWDMLibsList.Contains(library))
                             {
-                                WDMLibslist.Add(library);
+                                nonWDMLibsList.Add(library);
                             }
                         }
                     }
@@ -861,9 +861,9 @@ namespace MsBuildEnvironment
                 {
                     // Export models are joined with '_' in library order, skipping libraries with
                     // no mapping. For example, ndis.lib then storport.lib gives "ndis_storport".
-                    for (int i = 0; i < WDMLibslist.Count; i++)
+                    for (int i = 0; i < nonWDMLibsList.Count; i++)
                     {
-                        libtype = CheckAgainstExportLibraries(ExportLibrary2Plugin, WDMLibslist[i].ToString());
+                        libtype = CheckAgainstExportLibraries(ExportLibrary2Plugin, nonWDMLibsList[i].ToString());
                         if (i == 0)
                         {
                             if (!string.IsNullOrEmpty(libtype))
@@ -1014,8 +1014,8 @@ namespace MsBuildEnvironment
         private static string GetProjectFileName(string filetypes)
         {
             // Get the files with specified extensions
-            DirectoryInfo Directory = new DirectoryInfo(System.Environment.CurrentDirectory);
-            FileInfo[] availableProjects = Directory.GetFiles(filetypes);
+            DirectoryInfo currentDirectory = new DirectoryInfo(System.Environment.CurrentDirectory);
+            FileInfo[] availableProjects = currentDirectory.GetFiles(filetypes);
             // Get the number of found files    
             int count = availableProjects.Count();
 
