@@ -73,11 +73,10 @@ namespace MsBuildEnvironment
         /// <returns> environment is successfully set</returns>
         public override bool SetBuildEnvironmentEx(Boolean nomodel, ref int sdvExitCode, ref string sdvExitDescription)
         {
-        // Each step runs only if the previous one succeeded, because later steps read
-        // SdvInstallPath and the platform that earlier steps set. The build command is composed
-        // only after every check passes.
-        bool status = true;
-            status = SetAndCheckWDKContentRoot(ref sdvExitCode, ref sdvExitDescription);
+            // Each step runs only if the previous one succeeded, because later steps read
+            // SdvInstallPath and the platform that earlier steps set. The build command is composed
+            // only after every check passes.
+            bool status = SetAndCheckWDKContentRoot(ref sdvExitCode, ref sdvExitDescription);
             if (status)
             {
                 status = SetSdvEnvironment(status, ref sdvExitCode, ref sdvExitDescription);
@@ -181,7 +180,7 @@ namespace MsBuildEnvironment
             {
                 // The platform is trimmed and lowercased, and "win32" is mapped to "x86", so
                 // BuildArch never holds "win32".
-                BuildArch = BuildArch.ToString(CultureInfo.InvariantCulture).ToLower(CultureInfo.InvariantCulture).Trim();
+                BuildArch = BuildArch.ToLower(CultureInfo.InvariantCulture).Trim();
                 if (BuildArch.Equals("win32", StringComparison.OrdinalIgnoreCase))
                 {
                     BuildArch = "x86";
@@ -272,8 +271,7 @@ namespace MsBuildEnvironment
                         // names checked in IsSupportedDriverType.
                         if (DriverType.ToLower(CultureInfo.InvariantCulture).Trim().Contains("kmdf"))
                         {
-                            string driverType = DriverType.ToLower(CultureInfo.InvariantCulture).Trim().Replace("kmdf", "wdf");
-                            DriverType = driverType;
+                            DriverType = DriverType.ToLower(CultureInfo.InvariantCulture).Trim().Replace("kmdf", "wdf");
                         }
                         if (!String.IsNullOrEmpty(DriverType))
                         {
@@ -567,25 +565,25 @@ namespace MsBuildEnvironment
             catch (UnauthorizedAccessException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             catch (PathTooLongException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             catch (ArgumentException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             catch (IOException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             return false;
@@ -620,19 +618,19 @@ namespace MsBuildEnvironment
             catch (ArgumentNullException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             catch (InvalidOperationException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
             catch (ArgumentException e)
             {
                 sdvExitCode = (int)Sdv.SdvExitCode.SdvInternalException;
-                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message, new object[0]);
+                sdvExitDescription = string.Format(CultureInfo.InvariantCulture, e.Message);
                 return false;
             }
         }
@@ -762,8 +760,8 @@ namespace MsBuildEnvironment
                     if (kmdfversion.Contains("."))
                     {
                         kmdfversions = kmdfversion.Split('.');
-                        kmdfversionmajor = kmdfversions[0].ToString();
-                        kmdfversionminor = kmdfversions[1].ToString();
+                        kmdfversionmajor = kmdfversions[0];
+                        kmdfversionminor = kmdfversions[1];
                         FileUtility.AppendToInformationLog("The value of kmdfversionmajor is " + kmdfversionmajor);
                         FileUtility.AppendToInformationLog("The value of kmdfversionminor is " + kmdfversionminor);
                     }
@@ -793,9 +791,8 @@ namespace MsBuildEnvironment
 
         private static string GetNdisVersionProperty(string projectname, string platform, string config)
         {
-            ArrayList Ndisdata = new ArrayList();
             string version = string.Empty;
-            Ndisdata = GetPropertiesData(projectname, "C_DEFINES", "PreprocessorDefinitions", platform, config);
+            ArrayList Ndisdata = GetPropertiesData(projectname, "C_DEFINES", "PreprocessorDefinitions", platform, config);
             foreach (string value in Ndisdata)
             {
                 if (!String.IsNullOrEmpty(value) && !String.IsNullOrWhiteSpace(value))
